@@ -54,25 +54,26 @@ namespace jp.torlatix.app.wp.tool
 
 
         /// <summary>
-        /// DeviceType is not copied, so a copy keeps the enum default xd whatever this instance
-        /// holds.
+        /// Every value, DeviceType included, is copied.
         /// </summary>
         public MainSetting copy()
         {
             var result = new MainSetting();
             result.ISEToolExePath = ISEToolExePath;
+            result.DeviceType = DeviceType;
             result.LocalPath = LocalPath;
             result.GUID = GUID;
             return result;
         }
 
         /// <summary>
-        /// Only the path, local folder and GUID are taken over; DeviceType stays as it was. Setting
-        /// them through the properties marks this instance as changed when any value differs.
+        /// All four values are taken over. Setting them through the properties marks this instance
+        /// as changed when any value differs.
         /// </summary>
         public void merge(MainSetting settingObject)
         {
             ISEToolExePath = settingObject.ISEToolExePath;
+            DeviceType = settingObject.DeviceType;
             LocalPath = settingObject.LocalPath;
             GUID = settingObject.GUID;
         }
@@ -671,7 +672,13 @@ namespace jp.torlatix.app.wp.tool
 
         private void LocalPathReferenceButton_Click(object sender, RoutedEventArgs e)
         {
+            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
+            dialog.SelectedPath = this.LocalPathTextBox.Text;
 
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                this.LocalPathTextBox.Text = dialog.SelectedPath;
+            }
         }
 
         private void updateMessageSection(String message)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using jp.torlatix.app.wp.tool;
 using Xunit;
 
 namespace jp.torlatix.app.wp.tool.tests
@@ -25,6 +24,22 @@ namespace jp.torlatix.app.wp.tool.tests
             return Path.Combine(manager.ApplicationStorage, "Setting", "MainSetting.xml");
         }
 
+        private static void fill(MainSetting setting)
+        {
+            setting.ISEToolExePath = @"C:\tools\ISETool.exe";
+            setting.DeviceType = DeviceType.de;
+            setting.LocalPath = @"C:\work";
+            setting.GUID = "0a1b2c3d-0000-0000-0000-000000000000";
+        }
+
+        private static void assertFilled(MainSetting setting)
+        {
+            Assert.Equal(@"C:\tools\ISETool.exe", setting.ISEToolExePath);
+            Assert.Equal(DeviceType.de, setting.DeviceType);
+            Assert.Equal(@"C:\work", setting.LocalPath);
+            Assert.Equal("0a1b2c3d-0000-0000-0000-000000000000", setting.GUID);
+        }
+
         [Fact]
         public void savedSettingsAreLoadedByTheNextRun()
         {
@@ -34,18 +49,12 @@ namespace jp.torlatix.app.wp.tool.tests
             Assert.Null(manager.MainSetting.ISEToolExePath);
             Assert.Equal(DeviceType.xd, manager.MainSetting.DeviceType);
 
-            manager.MainSetting.ISEToolExePath = @"C:\tools\ISETool.exe";
-            manager.MainSetting.DeviceType = DeviceType.de;
-            manager.MainSetting.LocalPath = @"C:\work";
-            manager.MainSetting.GUID = "0a1b2c3d-0000-0000-0000-000000000000";
+            fill(manager.MainSetting);
             manager.saveMainSetting();
 
             var next = new SettingManager();
             next.loadMainSetting();
-            Assert.Equal(@"C:\tools\ISETool.exe", next.MainSetting.ISEToolExePath);
-            Assert.Equal(DeviceType.de, next.MainSetting.DeviceType);
-            Assert.Equal(@"C:\work", next.MainSetting.LocalPath);
-            Assert.Equal("0a1b2c3d-0000-0000-0000-000000000000", next.MainSetting.GUID);
+            assertFilled(next.MainSetting);
 
             File.Delete(settingFile(next));
             next.MainSetting.GUID = next.MainSetting.GUID;
@@ -62,6 +71,24 @@ namespace jp.torlatix.app.wp.tool.tests
             manager.loadMainSetting();
             Assert.Null(manager.MainSetting.GUID);
             Assert.Equal(DeviceType.xd, manager.MainSetting.DeviceType);
+        }
+
+        [Fact]
+        public void copyHoldsEveryValueAndMergeSavesThem()
+        {
+            var source = new SettingManager();
+            source.MainSetting = new MainSetting();
+            fill(source.MainSetting);
+            var copy = source.copy();
+            assertFilled(copy.MainSetting);
+
+            var manager = new SettingManager();
+            manager.loadMainSetting();
+            manager.merge(copy);
+
+            var next = new SettingManager();
+            next.loadMainSetting();
+            assertFilled(next.MainSetting);
         }
     }
 }
