@@ -281,8 +281,7 @@ namespace jp.torlatix.app.wp.tool
             else
                 deviceType = DeviceType.de;
             var localPath = this.LocalPathTextBox.Text;
-            // Indexing the last character throws when the local path text box is empty.
-            if (localPath[localPath.Length - 1] != Path.DirectorySeparatorChar)
+            if (localPath.Length == 0 || localPath[localPath.Length - 1] != Path.DirectorySeparatorChar)
                 localPath += Path.DirectorySeparatorChar;
             // Uploads send the IsolatedStore subfolder of the chosen folder, so that folder has to
             // exist first.
@@ -338,9 +337,18 @@ namespace jp.torlatix.app.wp.tool
                 // A null event argument tells the list handler not to overwrite the status message
                 // just set.
                 this.Dispatcher.Invoke(new Action<object, RoutedEventArgs>(ListRemoteDirectoryButton_Click), this, null);
+                targetProcess.Dispose();
             };
 
-            bool resultStart = targetProcess.Start();
+            bool resultStart;
+            try
+            {
+                resultStart = targetProcess.Start();
+            }
+            catch (Exception)
+            {
+                resultStart = false;
+            }
             if (resultStart == false)
             {
                 MessageBox.Show("コマンド実行に失敗しました。");
@@ -350,7 +358,7 @@ namespace jp.torlatix.app.wp.tool
         private void ListLocalDirectoryButton_Click(object sender, RoutedEventArgs e)
         {
             String localPath = this.LocalPathTextBox.Text;
-            if (localPath[localPath.Length - 1] != Path.DirectorySeparatorChar)
+            if (localPath.Length == 0 || localPath[localPath.Length - 1] != Path.DirectorySeparatorChar)
                 localPath += Path.DirectorySeparatorChar;
             localPath += LocalStorageFixedName;
             if (Directory.Exists(localPath) == false)
@@ -360,7 +368,15 @@ namespace jp.torlatix.app.wp.tool
                 var result = MessageBox.Show("パスが存在しません。" + LocalPathTextBox.Text + "に" + LocalStorageFixedName + "を作成します。", "", MessageBoxButton.OKCancel);
                 if (result == MessageBoxResult.OK)
                 {
-                    Directory.CreateDirectory(localPath);
+                    try
+                    {
+                        Directory.CreateDirectory(localPath);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
                 }
                 else
                 {
@@ -437,11 +453,20 @@ namespace jp.torlatix.app.wp.tool
             var localPath = this.LocalPathTextBox.Text;
             // Trailing separators are stripped because ts is given the parent folder rather than
             // IsolatedStore itself; with "C:\work\\" the result is "C:\work".
-            while (localPath.LastIndexOf(Path.DirectorySeparatorChar) == localPath.Length - 1)
+            while (localPath.Length > 0 && localPath.LastIndexOf(Path.DirectorySeparatorChar) == localPath.Length - 1)
             {
                 localPath = localPath.Substring(0, localPath.LastIndexOf(Path.DirectorySeparatorChar));
             }
-            FileInfo localFileInfo = new FileInfo(localPath);
+            FileInfo localFileInfo;
+            try
+            {
+                localFileInfo = new FileInfo(localPath);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             Process targetProcess = buildISEToolProcess(CommandType.ts, deviceType, GUIDTextBox.Text, localFileInfo);
             targetProcess.Exited += (v, i) =>
             {
@@ -479,9 +504,18 @@ namespace jp.torlatix.app.wp.tool
                 }
                 this.Dispatcher.Invoke(new Action<string>(updateMessageSection), message);
                 this.Dispatcher.Invoke(new Action<object, RoutedEventArgs>(ListLocalDirectoryButton_Click), this, null);
+                targetProcess.Dispose();
             };
 
-            bool resultStart = targetProcess.Start();
+            bool resultStart;
+            try
+            {
+                resultStart = targetProcess.Start();
+            }
+            catch (Exception)
+            {
+                resultStart = false;
+            }
             if (resultStart == false)
             {
                 MessageBox.Show("コマンド実行に失敗しました。");
@@ -661,7 +695,7 @@ namespace jp.torlatix.app.wp.tool
             // When no separator is found, the index is -1, so the whole text is used as the file
             // name.
             dialog.FileName = filepath.Substring(separatorIndex + 1);
-            dialog.DefaultExt = "*.exe";
+            dialog.DefaultExt = "exe";
 
             bool? result = dialog.ShowDialog();
             if (result == true)
@@ -692,7 +726,14 @@ namespace jp.torlatix.app.wp.tool
             FileItem info = (FileItem)item.DataContext;
             // The shell opens the item's full path with its associated program; only the local
             // tree has this menu.
-            Process.Start(info.FullName);
+            try
+            {
+                Process.Start(info.FullName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
     }
 }
