@@ -530,10 +530,9 @@ namespace jp.torlatix.app.wp.tool
                 var directoryList = Directory.GetDirectories(path);
                 foreach (var directory in directoryList)
                 {
-                    var localDirectory = directory;
                     var info = new FileItem();
-                    info.Name = localDirectory.Substring(directory.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                    info.FullName = localDirectory;
+                    info.Name = directory.Substring(directory.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                    info.FullName = directory;
                     info.isDirectory = true;
                     // Subdirectories are listed first and recursively, so folders come before
                     // files at each level. An unreadable folder throws and fails the whole
@@ -547,10 +546,9 @@ namespace jp.torlatix.app.wp.tool
                 var fileInfoList = Directory.GetFiles(path);
                 foreach (var file in fileInfoList)
                 {
-                    var localFile = file;
                     var info = new FileItem();
-                    info.Name = localFile.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                    info.FullName = localFile;
+                    info.Name = file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                    info.FullName = file;
                     fileList.Add(info);
                 }
             }
