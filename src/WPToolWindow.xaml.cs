@@ -220,16 +220,16 @@ namespace jp.torlatix.app.wp.tool
             // process may not be the x86 one.
             if(ISEToolExePathTextBox.Text.Length == 0)
             {
-                String progFiles;
+                String defaultISEToolExePath;
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    progFiles = @"C:\Program Files (x86)\Microsoft SDKs\Windows Phone\v7.1\Tools\IsolatedStorageExplorerTool\ISETool.exe";
+                    defaultISEToolExePath = @"C:\Program Files (x86)\Microsoft SDKs\Windows Phone\v7.1\Tools\IsolatedStorageExplorerTool\ISETool.exe";
                 }
                 else
                 {
-                    progFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Microsoft SDKs\Windows Phone\v7.1\Tools\IsolatedStorageExplorerTool\ISETool.exe";
+                    defaultISEToolExePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Microsoft SDKs\Windows Phone\v7.1\Tools\IsolatedStorageExplorerTool\ISETool.exe";
                 }
-                ISEToolExePathTextBox.Text = progFiles;
+                ISEToolExePathTextBox.Text = defaultISEToolExePath;
             }
 
             var savedDeviceType = SettingManager.Instance.MainSetting.DeviceType;
@@ -245,7 +245,7 @@ namespace jp.torlatix.app.wp.tool
 
             // All fields are written back on close; saveMainSetting writes the file only when
             // something differed from the loaded values.
-            this.Closed += (e, i) =>
+            this.Closed += (sender, args) =>
             {
                 SettingManager.Instance.MainSetting.ISEToolExePath = ISEToolExePathTextBox.Text;
 
@@ -295,7 +295,7 @@ namespace jp.torlatix.app.wp.tool
             Process targetProcess = buildISEToolProcess(CommandType.rs, deviceType, GUIDTextBox.Text, localFileInfo);
             // Exited fires on a worker thread. The MessageBox calls here run off the UI thread,
             // and the UI is touched only through Dispatcher.Invoke.
-            targetProcess.Exited += (v, i) =>
+            targetProcess.Exited += (exitedSender, exitedArgs) =>
             {
                 String message;
                 if (targetProcess.ExitCode != 0)
@@ -468,7 +468,7 @@ namespace jp.torlatix.app.wp.tool
                 return;
             }
             Process targetProcess = buildISEToolProcess(CommandType.ts, deviceType, GUIDTextBox.Text, localFileInfo);
-            targetProcess.Exited += (v, i) =>
+            targetProcess.Exited += (exitedSender, exitedArgs) =>
             {
                 String message;
                 if (targetProcess.ExitCode != 0)
