@@ -340,15 +340,7 @@ namespace jp.torlatix.app.wp.tool
                 targetProcess.Dispose();
             };
 
-            bool resultStart;
-            try
-            {
-                resultStart = targetProcess.Start();
-            }
-            catch (Exception)
-            {
-                resultStart = false;
-            }
+            bool resultStart = startProcess(targetProcess);
             if (resultStart == false)
             {
                 MessageBox.Show("コマンド実行に失敗しました。");
@@ -507,15 +499,7 @@ namespace jp.torlatix.app.wp.tool
                 targetProcess.Dispose();
             };
 
-            bool resultStart;
-            try
-            {
-                resultStart = targetProcess.Start();
-            }
-            catch (Exception)
-            {
-                resultStart = false;
-            }
+            bool resultStart = startProcess(targetProcess);
             if (resultStart == false)
             {
                 MessageBox.Show("コマンド実行に失敗しました。");
@@ -676,6 +660,18 @@ namespace jp.torlatix.app.wp.tool
             targetProcess.StartInfo = info;
             targetProcess.EnableRaisingEvents = true;
             return targetProcess;
+        }
+
+        private static bool startProcess(Process targetProcess)
+        {
+            try
+            {
+                return targetProcess.Start();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private static String removeQuotes(String value)
